@@ -253,7 +253,7 @@ namespace MiroVel.QuickCode2008
 													// the %%name%% and %{name}% tokens are still found
 													// by the Replace calls below. Braces are escaped
 													// only after substitution.
-													string sourceExtra = @"\~`!@#$^&*()-_+=[]|'"":;<>,./?";
+													string sourceExtra = @"\~`!@#$^&*()-+=[]|'"":;<>,./?";
 													foreach (char c in sourceExtra)
 														r = r.Replace(c.ToString(), @"\" + c.ToString());
 
@@ -963,6 +963,7 @@ namespace QuickCode2008
 							if (matches[i].QuickCode.Arguments.Length > arguments)
 							{
 								match = matches[i];
+								arguments = match.QuickCode.Arguments.Length;
 								count = 1;
 							}
 							else if (matches[i].QuickCode.Arguments.Length == arguments)
@@ -1019,10 +1020,10 @@ namespace QuickCode2008
 			Microsoft.Win32.RegistryKey language_services_key = Microsoft.Win32.Registry.CurrentUser.OpenSubKey(
 				dte.RegistryRoot + @"\Text Editor");
 
-			// Each subkey name under Text Editor becomes a language name. The names removed below
-			// are not treated as snippet languages.
+			// Each subkey name under Text Editor becomes a language name. The names removed below,
+			// compared ignoring case as the registry does, are not treated as snippet languages.
 			string[] language_services = language_services_key.GetSubKeyNames();
-			List<string> ls = new List<string>(language_services);
+			HashSet<string> ls = new HashSet<string>(language_services, StringComparer.OrdinalIgnoreCase);
 			ls.Remove("Disassembly");
 			ls.Remove("ENC");
 			ls.Remove("MDX");

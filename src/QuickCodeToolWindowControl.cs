@@ -1,0 +1,200 @@
+using System;
+using System.IO;
+using System.Windows.Forms;
+using System.Xml;
+
+namespace QuickCode2008
+{
+	using MiroVel.QuickCode2008;
+
+	/// <summary>
+	/// The tool window's control: lists the QuickCodes of a language and edits them
+	/// </summary>
+	public class QuickCodeToolWindowControl : UserControl
+	{
+		private AddIn addIn;
+		private ComboBox languageBox = new ComboBox();
+		private ListView quickCodeList = new ListView();
+
+		/// <summary>
+		/// Constructor
+		/// </summary>
+		public QuickCodeToolWindowControl()
+		{
+			languageBox.Name = "languageBox";
+			languageBox.DropDownStyle = ComboBoxStyle.DropDownList;
+			languageBox.DisplayMember = "DisplayName";
+			languageBox.Dock = DockStyle.Top;
+			languageBox.SelectedIndexChanged += new EventHandler(LanguageBoxSelectedIndexChanged);
+
+			quickCodeList.Name = "quickCodeList";
+			quickCodeList.View = View.Details;
+			quickCodeList.FullRowSelect = true;
+			quickCodeList.MultiSelect = false;
+			quickCodeList.HideSelection = false;
+			quickCodeList.Dock = DockStyle.Fill;
+			quickCodeList.Columns.Add("Pattern", 200);
+			quickCodeList.Columns.Add("Description", 200);
+			quickCodeList.DoubleClick += new EventHandler(EditClick);
+
+			FlowLayoutPanel buttons = new FlowLayoutPanel();
+			buttons.Dock = DockStyle.Bottom;
+			buttons.Height = 35;
+			AddButton(buttons, "New", new EventHandler(NewClick));
+			AddButton(buttons, "Edit", new EventHandler(EditClick));
+			AddButton(buttons, "Copy", new EventHandler(CopyClick));
+			AddButton(buttons, "Delete", new EventHandler(DeleteClick));
+
+			Controls.Add(quickCodeList);
+			Controls.Add(languageBox);
+			Controls.Add(buttons);
+		}
+
+		private void AddButton(FlowLayoutPanel buttons, string text, EventHandler click)
+		{
+			Button button = new Button();
+			button.Name = text;
+			button.Text = text;
+			button.Click += click;
+			buttons.Controls.Add(button);
+		}
+
+		/// <summary>
+		/// The add-in whose languages and QuickCodes are shown
+		/// </summary>
+		public AddIn AddIn
+		{
+			get { return addIn; }
+			set
+			{
+				addIn = value;
+				languageBox.Items.Clear();
+				foreach (QuickCodeLanguage language in addIn.Languages)
+					languageBox.Items.Add(language);
+				if (languageBox.Items.Count > 0)
+					languageBox.SelectedIndex = 0;
+				UpdateList(null);
+			}
+		}
+
+		/// <summary>
+		/// Selects a language by its name
+		/// </summary>
+		/// <param name="name">The language's name</param>
+		public void SetLanguage(string name)
+		{
+			for (int i = 0; i < languageBox.Items.Count; i++)
+				if (((QuickCodeLanguage)languageBox.Items[i]).Name == name)
+					languageBox.SelectedIndex = i;
+		}
+
+		/// <summary>
+		/// Lists the QuickCodes that expand in the selected language
+		/// </summary>
+		/// <param name="select">The QuickCode to select, or null</param>
+		public void UpdateList(QuickCode select)
+		{
+			quickCodeList.Items.Clear();
+			QuickCodeLanguage language = (QuickCodeLanguage)languageBox.SelectedItem;
+			if (language == null)
+				return;
+			foreach (QuickCode q in addIn.QuickCodes.Values)
+			{
+				if (q.ExpansionForLanguage(language.Name) != null)
+				{
+					ListViewItem item = quickCodeList.Items.Add(q.Pattern);
+					item.SubItems.Add(q.Description);
+					item.Tag = q;
+					item.Selected = q == select;
+				}
+			}
+		}
+
+		/// <summary>
+		/// Writes the QuickCodes to the QuickCodes file
+		/// </summary>
+		public void Save()
+		{
+			Directory.CreateDirectory(Path.GetDirectoryName(AddIn.QuickCodesFileName));
+			XmlWriterSettings settings = new XmlWriterSettings();
+			settings.Indent = true;
+			using (XmlWriter writer = XmlWriter.Create(AddIn.QuickCodesFileName, settings))
+				addIn.SaveQuickCodesToXml(writer);
+		}
+
+		private QuickCode SelectedQuickCode
+		{
+			get { return quickCodeList.SelectedItems.Count == 0 ? null : (QuickCode)quickCodeList.SelectedItems[0].Tag; }
+		}
+
+		private void LanguageBoxSelectedIndexChanged(object sender, EventArgs e)
+		{
+			UpdateList(SelectedQuickCode);
+		}
+
+		private void NewClick(object sender, EventArgs e)
+		{
+			QuickCodeLanguage language = (QuickCodeLanguage)languageBox.SelectedItem;
+			if (language == null)
+				return;
+			QuickCode q = new QuickCode("<Pattern>", "<Description>");
+			q.AddExpansion(language.Name, "");
+			using (EditorForm f = new EditorForm(addIn, q))
+			{
+				if (f.ShowDialog(this) == DialogResult.OK)
+				{
+					addIn.QuickCodes.Add(q);
+					UpdateList(q);
+					Save();
+				}
+			}
+		}
+
+		private void EditClick(object sender, EventArgs e)
+		{
+			QuickCode q = SelectedQuickCode;
+			if (q == null)
+				return;
+			// QuickCodeList is keyed by description: the QuickCode is added again under its new one
+			string oldDescription = q.Description;
+			using (EditorForm f = new EditorForm(addIn, q))
+			{
+				if (f.ShowDialog(this) == DialogResult.OK)
+				{
+					addIn.QuickCodes.Remove(oldDescription);
+					addIn.QuickCodes.Add(q);
+					UpdateList(q);
+					Save();
+				}
+			}
+		}
+
+		private void CopyClick(object sender, EventArgs e)
+		{
+			QuickCode q = SelectedQuickCode;
+			if (q == null)
+				return;
+			QuickCode copy = new QuickCode(q.Pattern, addIn.QuickCodes.MakeUniqueDescription(q.Description));
+			copy.Priority = q.Priority;
+			foreach (string language in q.ExpandedLanguageNames)
+				copy.AddExpansion(language, q.ExpansionForLanguage(language));
+			addIn.QuickCodes.Add(copy);
+			UpdateList(copy);
+			Save();
+		}
+
+		private void DeleteClick(object sender, EventArgs e)
+		{
+			QuickCode q = SelectedQuickCode;
+			if (q == null)
+				return;
+			if (MessageBox.Show(this, "Delete the QuickCode '" + q.Description + "'?", "Delete QuickCode",
+				MessageBoxButtons.YesNo, MessageBoxIcon.Question) == DialogResult.Yes)
+			{
+				addIn.QuickCodes.Remove(q.Description);
+				UpdateList(null);
+				Save();
+			}
+		}
+	}
+}
