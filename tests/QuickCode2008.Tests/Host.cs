@@ -1,5 +1,7 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
+using System.Reflection;
 using System.Windows.Forms;
 using VisualStudio;
 using Xunit;
@@ -87,6 +89,19 @@ namespace QuickCode2008.Tests
 				else
 					Press(c, text);
 			}
+		}
+
+		/// <summary>
+		/// Once a message box is open, adds its text to said and presses button
+		/// </summary>
+		public static void AnswerMessage(List<string> said, string button)
+		{
+			Answer("MessageBoxForm", delegate(Form box)
+			{
+				// Mono's message box keeps its text in msgbox_text
+				said.Add((string)box.GetType().GetField("msgbox_text", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(box));
+				Press(box, button);
+			});
 		}
 
 		public static void Set(Control form, string name, string text)
