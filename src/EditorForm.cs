@@ -63,23 +63,9 @@ namespace QuickCode2008
 			AddField(fields, "Priority", priorityNumber);
 			AddField(fields, "Language", languageBox);
 
-			Button ok = new Button();
-			ok.Text = "OK";
-			ok.Click += new EventHandler(OkClick);
-			Button cancel = new Button();
-			cancel.Text = "Cancel";
-			cancel.DialogResult = DialogResult.Cancel;
-			FlowLayoutPanel buttons = new FlowLayoutPanel();
-			buttons.FlowDirection = FlowDirection.RightToLeft;
-			buttons.Dock = DockStyle.Bottom;
-			buttons.Height = 35;
-			buttons.Controls.Add(cancel);
-			buttons.Controls.Add(ok);
-
 			Controls.Add(expansionText);
 			Controls.Add(fields);
-			Controls.Add(buttons);
-			CancelButton = cancel;
+			DialogButtons.Add(this, new EventHandler(OkClick));
 
 			foreach (string languageName in q.ExpandedLanguageNames)
 				expansions[languageName] = q.ExpansionForLanguage(languageName);

@@ -44,23 +44,8 @@ namespace QuickCode2008
 			}
 			Height = 100 + 30 * values.Length;
 
-			Button ok = new Button();
-			ok.Text = "OK";
-			ok.Click += new EventHandler(OkClick);
-			Button cancel = new Button();
-			cancel.Text = "Cancel";
-			cancel.DialogResult = DialogResult.Cancel;
-			FlowLayoutPanel buttons = new FlowLayoutPanel();
-			buttons.FlowDirection = FlowDirection.RightToLeft;
-			buttons.Dock = DockStyle.Bottom;
-			buttons.Height = 35;
-			buttons.Controls.Add(cancel);
-			buttons.Controls.Add(ok);
-
 			Controls.Add(table);
-			Controls.Add(buttons);
-			AcceptButton = ok;
-			CancelButton = cancel;
+			DialogButtons.Add(this, new EventHandler(OkClick));
 		}
 
 		/// <summary>

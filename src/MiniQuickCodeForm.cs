@@ -48,25 +48,10 @@ namespace QuickCode2008
 			expansionText.ScrollBars = ScrollBars.Both;
 			expansionText.Dock = DockStyle.Fill;
 
-			Button ok = new Button();
-			ok.Text = "OK";
-			ok.DialogResult = DialogResult.OK;
-			Button cancel = new Button();
-			cancel.Text = "Cancel";
-			cancel.DialogResult = DialogResult.Cancel;
-			FlowLayoutPanel buttons = new FlowLayoutPanel();
-			buttons.FlowDirection = FlowDirection.RightToLeft;
-			buttons.Dock = DockStyle.Bottom;
-			buttons.Height = 35;
-			buttons.Controls.Add(cancel);
-			buttons.Controls.Add(ok);
-
 			Controls.Add(expansionText);
 			Controls.Add(choiceList);
 			Controls.Add(line);
-			Controls.Add(buttons);
-			AcceptButton = ok;
-			CancelButton = cancel;
+			DialogButtons.Add(this, null);
 
 			choiceList.SelectedIndex = 0;
 		}

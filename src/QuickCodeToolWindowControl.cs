@@ -139,29 +139,28 @@ namespace QuickCode2008
 				return;
 			QuickCode q = new QuickCode("<Pattern>", "<Description>");
 			q.AddExpansion(language.Name, "");
-			using (EditorForm f = new EditorForm(addIn, q))
-			{
-				if (f.ShowDialog(this) == DialogResult.OK)
-				{
-					addIn.QuickCodes.Add(q);
-					UpdateList(q);
-					Save();
-				}
-			}
+			Edit(q, null);
 		}
 
 		private void EditClick(object sender, EventArgs e)
 		{
 			QuickCode q = SelectedQuickCode;
-			if (q == null)
-				return;
-			// QuickCodeList is keyed by description: the QuickCode is added again under its new one
-			string oldDescription = q.Description;
+			if (q != null)
+				Edit(q, q.Description);
+		}
+
+		/// <summary>
+		/// Edits q in EditorForm and, on OK, adds it under its description, having taken it out under
+		/// oldDescription (null for a new QuickCode): QuickCodeList is keyed by description
+		/// </summary>
+		private void Edit(QuickCode q, string oldDescription)
+		{
 			using (EditorForm f = new EditorForm(addIn, q))
 			{
 				if (f.ShowDialog(this) == DialogResult.OK)
 				{
-					addIn.QuickCodes.Remove(oldDescription);
+					if (oldDescription != null)
+						addIn.QuickCodes.Remove(oldDescription);
 					addIn.QuickCodes.Add(q);
 					UpdateList(q);
 					Save();
