@@ -3,8 +3,6 @@ using System.IO;
 
 namespace QuickCode2008
 {
-	using MiroVel.QuickCode2008;
-
 	public partial class AddIn
 	{
 		/// <summary>

@@ -273,7 +273,6 @@ namespace VisualStudio
 			};
 		}
 
-		public Form Form { get { return form; } }
 		public EnvDTE.vsWindowType Type { get { return EnvDTE.vsWindowType.vsWindowTypeToolWindow; } }
 		public bool Visible { get { return form.Visible; } set { form.Visible = value; } }
 
