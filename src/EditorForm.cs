@@ -67,15 +67,13 @@ namespace QuickCode2008
 			Controls.Add(fields);
 			DialogButtons.Add(this, new EventHandler(OkClick));
 
-			foreach (string languageName in q.ExpandedLanguageNames)
-				expansions[languageName] = q.ExpansionForLanguage(languageName);
-
 			// Open on the QuickCode's first expanded language
 			string first = null;
 			foreach (string languageName in q.ExpandedLanguageNames)
 			{
-				first = languageName;
-				break;
+				expansions[languageName] = q.ExpansionForLanguage(languageName);
+				if (first == null)
+					first = languageName;
 			}
 			foreach (QuickCodeLanguage l in addIn.Languages)
 			{
