@@ -10,7 +10,7 @@ namespace QuickCode2008
 	/// </summary>
 	public class ChooseQuickCodeForm : Form
 	{
-		private ListView quickCodeList = new ListView();
+		private QuickCodeListView quickCodeList = new QuickCodeListView(true);
 
 		/// <summary>
 		/// Constructor
@@ -24,23 +24,7 @@ namespace QuickCode2008
 			Height = 400;
 			StartPosition = FormStartPosition.CenterScreen;
 
-			quickCodeList.Name = "quickCodeList";
-			quickCodeList.View = View.Details;
-			quickCodeList.FullRowSelect = true;
-			quickCodeList.MultiSelect = false;
-			quickCodeList.HideSelection = false;
-			quickCodeList.Dock = DockStyle.Fill;
-			quickCodeList.Columns.Add("Description", 200);
-			quickCodeList.Columns.Add("Pattern", 250);
-			foreach (QuickCode q in addIn.QuickCodes.Values)
-			{
-				if (q.ExpansionForLanguage(language) != null)
-				{
-					ListViewItem item = quickCodeList.Items.Add(q.Description);
-					item.SubItems.Add(q.Pattern);
-					item.Tag = q;
-				}
-			}
+			quickCodeList.Fill(addIn.QuickCodes, language, null);
 			quickCodeList.DoubleClick += new EventHandler(OkClick);
 
 			Controls.Add(quickCodeList);
@@ -52,7 +36,7 @@ namespace QuickCode2008
 		/// </summary>
 		public QuickCode SelectedQuickCode
 		{
-			get { return quickCodeList.SelectedItems.Count == 0 ? null : (QuickCode)quickCodeList.SelectedItems[0].Tag; }
+			get { return quickCodeList.SelectedQuickCode; }
 		}
 
 		private void OkClick(object sender, EventArgs e)

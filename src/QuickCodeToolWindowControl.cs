@@ -14,7 +14,7 @@ namespace QuickCode2008
 	{
 		private AddIn addIn;
 		private ComboBox languageBox = new ComboBox();
-		private ListView quickCodeList = new ListView();
+		private QuickCodeListView quickCodeList = new QuickCodeListView(false);
 
 		/// <summary>
 		/// Constructor
@@ -27,14 +27,6 @@ namespace QuickCode2008
 			languageBox.Dock = DockStyle.Top;
 			languageBox.SelectedIndexChanged += new EventHandler(LanguageBoxSelectedIndexChanged);
 
-			quickCodeList.Name = "quickCodeList";
-			quickCodeList.View = View.Details;
-			quickCodeList.FullRowSelect = true;
-			quickCodeList.MultiSelect = false;
-			quickCodeList.HideSelection = false;
-			quickCodeList.Dock = DockStyle.Fill;
-			quickCodeList.Columns.Add("Pattern", 200);
-			quickCodeList.Columns.Add("Description", 200);
 			quickCodeList.DoubleClick += new EventHandler(EditClick);
 
 			FlowLayoutPanel buttons = new FlowLayoutPanel();
@@ -98,16 +90,7 @@ namespace QuickCode2008
 			QuickCodeLanguage language = (QuickCodeLanguage)languageBox.SelectedItem;
 			if (language == null)
 				return;
-			foreach (QuickCode q in addIn.QuickCodes.Values)
-			{
-				if (q.ExpansionForLanguage(language.Name) != null)
-				{
-					ListViewItem item = quickCodeList.Items.Add(q.Pattern);
-					item.SubItems.Add(q.Description);
-					item.Tag = q;
-					item.Selected = q == select;
-				}
-			}
+			quickCodeList.Fill(addIn.QuickCodes, language.Name, select);
 		}
 
 		/// <summary>
@@ -122,14 +105,9 @@ namespace QuickCode2008
 				addIn.SaveQuickCodesToXml(writer);
 		}
 
-		private QuickCode SelectedQuickCode
-		{
-			get { return quickCodeList.SelectedItems.Count == 0 ? null : (QuickCode)quickCodeList.SelectedItems[0].Tag; }
-		}
-
 		private void LanguageBoxSelectedIndexChanged(object sender, EventArgs e)
 		{
-			UpdateList(SelectedQuickCode);
+			UpdateList(quickCodeList.SelectedQuickCode);
 		}
 
 		private void NewClick(object sender, EventArgs e)
@@ -144,7 +122,7 @@ namespace QuickCode2008
 
 		private void EditClick(object sender, EventArgs e)
 		{
-			QuickCode q = SelectedQuickCode;
+			QuickCode q = quickCodeList.SelectedQuickCode;
 			if (q != null)
 				Edit(q, q.Description);
 		}
@@ -170,7 +148,7 @@ namespace QuickCode2008
 
 		private void CopyClick(object sender, EventArgs e)
 		{
-			QuickCode q = SelectedQuickCode;
+			QuickCode q = quickCodeList.SelectedQuickCode;
 			if (q == null)
 				return;
 			QuickCode copy = new QuickCode(q.Pattern, addIn.QuickCodes.MakeUniqueDescription(q.Description));
@@ -184,7 +162,7 @@ namespace QuickCode2008
 
 		private void DeleteClick(object sender, EventArgs e)
 		{
-			QuickCode q = SelectedQuickCode;
+			QuickCode q = quickCodeList.SelectedQuickCode;
 			if (q == null)
 				return;
 			if (MessageBox.Show(this, "Delete the QuickCode '" + q.Description + "'?", "Delete QuickCode",
