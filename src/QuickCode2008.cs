@@ -734,17 +734,18 @@ namespace QuickCode2008
 					if (f.ShowDialog() == System.Windows.Forms.DialogResult.OK)
 					{
 						QuickCode q = f.SelectedQuickCode;
-						InsertQuickCodeForm form = new InsertQuickCodeForm(q, language);
-						if (form.ShowDialog() == System.Windows.Forms.DialogResult.OK)
+						using (InsertQuickCodeForm form = new InsertQuickCodeForm(q, language))
 						{
-							EnvDTE.TextSelection selection = (EnvDTE.TextSelection)_applicationObject.ActiveDocument.Selection;
-							EnvDTE.EditPoint endPoint = selection.ActivePoint.CreateEditPoint();
-							EnvDTE.EditPoint startPoint = endPoint.CreateEditPoint();
-							startPoint.StartOfLine();
-							string currentLine = startPoint.GetText(endPoint).Trim();
-							Expand(form.Expansion, selection, startPoint, endPoint, language, currentLine);
+							if (form.ShowDialog() == System.Windows.Forms.DialogResult.OK)
+							{
+								EnvDTE.TextSelection selection = (EnvDTE.TextSelection)_applicationObject.ActiveDocument.Selection;
+								EnvDTE.EditPoint endPoint = selection.ActivePoint.CreateEditPoint();
+								EnvDTE.EditPoint startPoint = endPoint.CreateEditPoint();
+								startPoint.StartOfLine();
+								string currentLine = startPoint.GetText(endPoint).Trim();
+								Expand(form.Expansion, selection, startPoint, endPoint, language, currentLine);
+							}
 						}
-
 					}
 				}
 			}
@@ -808,7 +809,7 @@ namespace QuickCode2008
 				string language = _applicationObject.ActiveDocument.Language;
 				q.AddExpansion(language, value);
 
-				EditorForm f = new EditorForm(this, q);
+				using (EditorForm f = new EditorForm(this, q))
 				{
 					if (f.ShowDialog(this.ToolWindowControl) == System.Windows.Forms.DialogResult.OK)
 					{
@@ -850,43 +851,48 @@ namespace QuickCode2008
 				selection.DTE.UndoContext.Open("QuickCode.NET 2008", false);
 			}
 
-			// Expansions created by QuickCode 2008 v2 or earlier may have the wrong line formatting: with \n instead of \r\n
-			expansion = expansion.Replace("\r\n", "\n");
-
-			// Substitute for magic constants
-			expansion = expansion.Replace("#USER#", Environment.UserName);
-			expansion = expansion.Replace("#LINE#", originalLine);
-			expansion = expansion.Replace("#DATE#", DateTime.Today.ToShortDateString());
-
-			// Find the new cursor position
-			string mustHaveString = "%.";
-			string newExpansion = expansion.Replace("\r\n", "\n");
-			// "%." marks where the cursor should end up. The offset is counted in characters of
-			// the \n-only text.
-			int position = newExpansion.IndexOf(mustHaveString);
-
-			startPoint.ReplaceText(endPoint, expansion, (int)EnvDTE.vsEPReplaceTextOptions.vsEPReplaceTextNormalizeNewlines);
-
-			if (position >= 0)
+			try
 			{
-				// The cursor is moved before SmartFormat, so formatting shifts it along with the
-				// text and it stays on the marker.
-				selection.MoveToAbsoluteOffset(startPoint.AbsoluteCharOffset + position, false);
-			}
+				// Expansions created by QuickCode 2008 v2 or earlier may have the wrong line formatting: with \n instead of \r\n
+				expansion = expansion.Replace("\r\n", "\n");
 
-			startPoint.SmartFormat(endPoint);
+				// Substitute for magic constants
+				expansion = expansion.Replace("#USER#", Environment.UserName);
+				expansion = expansion.Replace("#LINE#", originalLine);
+				expansion = expansion.Replace("#DATE#", DateTime.Today.ToShortDateString());
 
-			// Move cursor to required position if such position was specified
-			if (position >= 0)
-			{
-				// Delete the "MustHave string"
-				selection.Delete(mustHaveString.Length);
+				// Find the new cursor position
+				string mustHaveString = "%.";
+				string newExpansion = expansion.Replace("\r\n", "\n");
+				// "%." marks where the cursor should end up. The offset is counted in characters of
+				// the \n-only text.
+				int position = newExpansion.IndexOf(mustHaveString);
+
+				startPoint.ReplaceText(endPoint, expansion, (int)EnvDTE.vsEPReplaceTextOptions.vsEPReplaceTextNormalizeNewlines);
+
+				if (position >= 0)
+				{
+					// The cursor is moved before SmartFormat, so formatting shifts it along with the
+					// text and it stays on the marker.
+					selection.MoveToAbsoluteOffset(startPoint.AbsoluteCharOffset + position, false);
+				}
 
 				startPoint.SmartFormat(endPoint);
-			}
 
-			if (mustCloseUndoContext)
-				selection.DTE.UndoContext.Close();
+				// Move cursor to required position if such position was specified
+				if (position >= 0)
+				{
+					// Delete the "MustHave string"
+					selection.Delete(mustHaveString.Length);
+
+					startPoint.SmartFormat(endPoint);
+				}
+			}
+			finally
+			{
+				if (mustCloseUndoContext)
+					selection.DTE.UndoContext.Close();
+			}
 		}
 
 		private void BeforeKeyPress(string keypress, EnvDTE.TextSelection selection, bool inStatementCompletion, ref bool cancelKeypress)
@@ -1023,6 +1029,7 @@ namespace QuickCode2008
 			// Each subkey name under Text Editor becomes a language name. The names removed below,
 			// compared ignoring case as the registry does, are not treated as snippet languages.
 			string[] language_services = language_services_key.GetSubKeyNames();
+			language_services_key.Close();
 			HashSet<string> ls = new HashSet<string>(language_services, StringComparer.OrdinalIgnoreCase);
 			ls.Remove("Disassembly");
 			ls.Remove("ENC");
@@ -1158,8 +1165,8 @@ namespace QuickCode2008
 
 							quickCode.AddExpansion(expandedlanguage, expansion);
 						}
-						quickcodes[i] = quickCode;
 					}
+					quickcodes[i] = quickCode;
 				}
 				catch (Exception)
 				{
