@@ -177,131 +177,110 @@ namespace MiroVel.QuickCode2008
 				pos++;
 			}
 
+			// Check for duplicates (case insensitive)
+			List<string> found = new List<string>();
+			List<string> duplicates = new List<string>();
+			foreach (QuickCodeParameter parameter in arguments)
 			{
-				// Check for duplicates (case insensitive)
-				List<string> found = new List<string>();
+				string name = parameter.Name.ToLowerInvariant();
+				if (found.Contains(name))
 				{
-					List<string> duplicates = new List<string>();
-					foreach (QuickCodeParameter parameter in arguments)
-					{
-						string name = parameter.Name.ToLowerInvariant();
-						if (found.Contains(name))
-						{
-							if (!duplicates.Contains(name))
-								duplicates.Add(name);
-						}
-						else
-							found.Add(name);
-					}
-
-					{
-						{
-							// If there are any duplicates, throw an exception
-							string message;
-							if (duplicates.Count > 0)
-							{
-								message = "Duplicate argument name(s) found: ";
-								for (int i = 0; i < duplicates.Count; i++)
-								{
-									if (i == 0)
-										message += duplicates[i];
-									else
-										message += ", " + duplicates[i];
-								}
-								message += "." + Environment.NewLine + "Pattern: " + pattern;
-								throw new ApplicationException(message);
-							}
-
-							{
-								// Check for multiple optional arguments
-								int optargs = 0;
-								{
-									// Only the last argument's flag survives the loop, so this
-									// tells whether the optional argument is the final one.
-									bool lastOneIsOptional = false;
-									foreach (QuickCodeParameter parameter in arguments)
-									{
-										if (parameter.IsOptional)
-											optargs++;
-										lastOneIsOptional = parameter.IsOptional;
-									}
-									if (optargs > 1)
-										throw new ApplicationException(
-											"A pattern cannot contain more than one optional argument." + Environment.NewLine +
-											"Pattern: '" + pattern + "'");
-									else if (optargs == 1 && lastOneIsOptional == false)
-										throw new ApplicationException(
-											"The optional argument must be the last argument in the pattern." + Environment.NewLine +
-											"Pattern: '" + pattern + "'");
-
-									{
-										// Build the regular expression
-										string r = pattern;
-										// Tabs and runs of spaces collapse to one space, so each
-										// gap in the pattern becomes a single " " that the
-										// argument substitution below can turn into \s+.
-										r = r.Replace('\t', ' ');
-										while (r.IndexOf("  ") >= 0)
-											r = r.Replace("  ", " ");
-
-										{
-											{
-												// Escape all special characters
-
-												{
-													// Percent signs and braces are not in this list, so
-													// the %%name%% and %{name}% tokens are still found
-													// by the Replace calls below. Braces are escaped
-													// only after substitution.
-													string sourceExtra = @"\~`!@#$^&*()-+=[]|'"":;<>,./?";
-													foreach (char c in sourceExtra)
-														r = r.Replace(c.ToString(), @"\" + c.ToString());
-
-													// Substitute for quickcode arguments: "%%name%%" becomes "(?<name>.+?)"
-													for (int i = 0; i < arguments.Length; i++)
-													{
-														string replacement;
-														if (arguments[i].IsOptional)
-															// This is the optional argument, and is matched using two regular expression clauses: first, with preceding whitespace...
-															replacement = @"(\s+(?<" + arguments[i].Name + ">.+))?";
-														else
-															// ... then, without (in case of no optional-argument specified)
-															replacement = @"\s+(?<" + arguments[i].Name + ">[^\\s]+)";
-
-														// The form with a leading space goes first, so the
-														// space is absorbed into the group. For an optional
-														// argument, this lets the whole "\s+value" part be
-														// absent.
-														r = r.Replace(" " + arguments[i].Text, replacement);
-
-														if (arguments[i].IsOptional)
-															replacement = @"(?<" + arguments[i].Name + ">.+)?";
-														else
-															replacement = @"(?<" + arguments[i].Name + ">[^\\s]+)";
-														// This second pass catches a token with no space
-														// before it, such as one at the very start of the
-														// pattern.
-														r = r.Replace(arguments[i].Text, replacement);
-													}
-
-													// Optional-argument tokens contain braces. Escaping
-													// braces before the substitution would stop those
-													// tokens from matching their Text.
-													r = r.Replace("{", @"\{");
-													r = r.Replace("}", @"\}");
-
-													// Return it!
-													return new Regex("^" + r + "$", RegexOptions.IgnoreCase);
-												}
-											}
-										}
-									}
-								}
-							}
-						}
-					}
+					if (!duplicates.Contains(name))
+						duplicates.Add(name);
 				}
+				else
+					found.Add(name);
 			}
+
+			// If there are any duplicates, throw an exception
+			string message;
+			if (duplicates.Count > 0)
+			{
+				message = "Duplicate argument name(s) found: ";
+				for (int i = 0; i < duplicates.Count; i++)
+				{
+					if (i == 0)
+						message += duplicates[i];
+					else
+						message += ", " + duplicates[i];
+				}
+				message += "." + Environment.NewLine + "Pattern: " + pattern;
+				throw new ApplicationException(message);
+			}
+
+			// Check for multiple optional arguments
+			int optargs = 0;
+			// Only the last argument's flag survives the loop, so this
+			// tells whether the optional argument is the final one.
+			bool lastOneIsOptional = false;
+			foreach (QuickCodeParameter parameter in arguments)
+			{
+				if (parameter.IsOptional)
+					optargs++;
+				lastOneIsOptional = parameter.IsOptional;
+			}
+			if (optargs > 1)
+				throw new ApplicationException(
+					"A pattern cannot contain more than one optional argument." + Environment.NewLine +
+					"Pattern: '" + pattern + "'");
+			else if (optargs == 1 && lastOneIsOptional == false)
+				throw new ApplicationException(
+					"The optional argument must be the last argument in the pattern." + Environment.NewLine +
+					"Pattern: '" + pattern + "'");
+
+			// Build the regular expression
+			string r = pattern;
+			// Tabs and runs of spaces collapse to one space, so each
+			// gap in the pattern becomes a single " " that the
+			// argument substitution below can turn into \s+.
+			r = r.Replace('\t', ' ');
+			while (r.IndexOf("  ") >= 0)
+				r = r.Replace("  ", " ");
+
+			// Escape all special characters
+			// Percent signs and braces are not in this list, so
+			// the %%name%% and %{name}% tokens are still found
+			// by the Replace calls below. Braces are escaped
+			// only after substitution.
+			string sourceExtra = @"\~`!@#$^&*()-+=[]|'"":;<>,./?";
+			foreach (char c in sourceExtra)
+				r = r.Replace(c.ToString(), @"\" + c.ToString());
+
+			// Substitute for quickcode arguments: "%%name%%" becomes "(?<name>[^\s]+)"
+			for (int i = 0; i < arguments.Length; i++)
+			{
+				string replacement;
+				if (arguments[i].IsOptional)
+					// This is the optional argument, and is matched using two regular expression clauses: first, with preceding whitespace...
+					replacement = @"(\s+(?<" + arguments[i].Name + ">.+))?";
+				else
+					// ... then, without (in case of no optional-argument specified)
+					replacement = @"\s+(?<" + arguments[i].Name + ">[^\\s]+)";
+
+				// The form with a leading space goes first, so the
+				// space is absorbed into the group. For an optional
+				// argument, this lets the whole "\s+value" part be
+				// absent.
+				r = r.Replace(" " + arguments[i].Text, replacement);
+
+				if (arguments[i].IsOptional)
+					replacement = @"(?<" + arguments[i].Name + ">.+)?";
+				else
+					replacement = @"(?<" + arguments[i].Name + ">[^\\s]+)";
+				// This second pass catches a token with no space
+				// before it, such as one at the very start of the
+				// pattern.
+				r = r.Replace(arguments[i].Text, replacement);
+			}
+
+			// Optional-argument tokens contain braces. Escaping
+			// braces before the substitution would stop those
+			// tokens from matching their Text.
+			r = r.Replace("{", @"\{");
+			r = r.Replace("}", @"\}");
+
+			// Return it!
+			return new Regex("^" + r + "$", RegexOptions.IgnoreCase);
 		}
 
 		/// <summary>
