@@ -158,7 +158,7 @@ namespace MiroVel.QuickCode2008
 		protected Regex CompilePattern(string pattern)
 		{
 			// Parse arguments
-			Regex argumentParser = new Regex(@"(%%(?<arg>[_A-Za-z]+[_0-9A-Za-z]*)%%)|(%{(?<optarg>[_A-Za-z]+[_0-9A-Za-z]*)}%)",
+			Regex argumentParser = new Regex(@"(%%(?<arg>" + QuickCodeParameter.ARGUMENTPATTERN + @")%%)|(%{(?<optarg>" + QuickCodeParameter.ARGUMENTPATTERN + @")}%)",
 				RegexOptions.IgnoreCase | RegexOptions.ExplicitCapture | RegexOptions.Singleline);
 
 			MatchCollection matches = argumentParser.Matches(pattern);
@@ -842,10 +842,9 @@ namespace QuickCode2008
 
 				// Find the new cursor position
 				string mustHaveString = "%.";
-				string newExpansion = expansion.Replace("\r\n", "\n");
 				// "%." marks where the cursor should end up. The offset is counted in characters of
 				// the \n-only text.
-				int position = newExpansion.IndexOf(mustHaveString);
+				int position = expansion.IndexOf(mustHaveString);
 
 				startPoint.ReplaceText(endPoint, expansion, (int)EnvDTE.vsEPReplaceTextOptions.vsEPReplaceTextNormalizeNewlines);
 
@@ -960,14 +959,12 @@ namespace QuickCode2008
 							// More than 1: create array of matches
 							QuickCodeMatch[] choices = new QuickCodeMatch[count];
 							int j = 0;
-							int pos = 0;
 							foreach (QuickCodeMatch m in matches)
 							{
 								// Collects exactly count matches, in list order, that share the
 								// top argument count.
 								if (m.QuickCode.Arguments.Length == arguments)
-									choices[j++] = matches[pos];
-								pos++;
+									choices[j++] = m;
 							}
 
 							// Ask user
