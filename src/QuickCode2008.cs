@@ -66,7 +66,7 @@ namespace MiroVel.QuickCode2008
 	{
 		protected string description;			// The QuickCode's description
 		protected string pattern;				// The 'trigger' to expand this QuickCode
-		protected QuickCodeParameter[] arguments;	// A parse of the pattern. Pattern elements that need to be substituted are put into a QuickCodeArguments object
+		protected QuickCodeParameter[] arguments;	// A parse of the pattern. Pattern elements that need to be substituted are put into QuickCodeParameter objects
 		protected int priority;
 		protected Regex regularExpression = null;	// The regular expression object used to match input to the pattern
 
@@ -544,7 +544,7 @@ namespace QuickCode2008
 		}
 
 		/// <summary>
-		/// Hander for an Exception: show the exception in a form
+		/// Handler for an Exception: show the exception in a form
 		/// </summary>
 		/// <param name="ex">The exception</param>
 		/// <param name="caption">The form's title</param>
@@ -841,10 +841,10 @@ namespace QuickCode2008
 				expansion = expansion.Replace("#DATE#", DateTime.Today.ToShortDateString());
 
 				// Find the new cursor position
-				string mustHaveString = "%.";
+				string cursorMarker = "%.";
 				// "%." marks where the cursor should end up. The offset is counted in characters of
 				// the \n-only text.
-				int position = expansion.IndexOf(mustHaveString);
+				int position = expansion.IndexOf(cursorMarker);
 
 				startPoint.ReplaceText(endPoint, expansion, (int)EnvDTE.vsEPReplaceTextOptions.vsEPReplaceTextNormalizeNewlines);
 
@@ -860,8 +860,8 @@ namespace QuickCode2008
 				// Move cursor to required position if such position was specified
 				if (position >= 0)
 				{
-					// Delete the "MustHave string"
-					selection.Delete(mustHaveString.Length);
+					// Delete the cursor marker
+					selection.Delete(cursorMarker.Length);
 
 					startPoint.SmartFormat(endPoint);
 				}
@@ -999,32 +999,32 @@ namespace QuickCode2008
 		{
 			// Get the languages supported by the selected SKU of Visual Studio .NET
 
-			Microsoft.Win32.RegistryKey language_services_key = Microsoft.Win32.Registry.CurrentUser.OpenSubKey(
+			Microsoft.Win32.RegistryKey languageServicesKey = Microsoft.Win32.Registry.CurrentUser.OpenSubKey(
 				dte.RegistryRoot + @"\Text Editor");
 
 			// Each subkey name under Text Editor becomes a language name. The names removed below,
 			// compared ignoring case as the registry does, are not treated as snippet languages.
-			string[] language_services = language_services_key.GetSubKeyNames();
-			language_services_key.Close();
-			HashSet<string> ls = new HashSet<string>(language_services, StringComparer.OrdinalIgnoreCase);
-			ls.Remove("Disassembly");
-			ls.Remove("ENC");
-			ls.Remove("MDX");
-			ls.Remove("Memory");
-			ls.Remove("Printing");
-			ls.Remove("RDL Expression");
-			ls.Remove("Register");
-			ls.Remove("SQL RDL Expression");
-			ls.Remove("T-SQL7");
-			ls.Remove("T-SQL80");
-			ls.Remove("T-SQL90");
-			ls.Remove("XMLA");
+			string[] languageServices = languageServicesKey.GetSubKeyNames();
+			languageServicesKey.Close();
+			HashSet<string> languageNames = new HashSet<string>(languageServices, StringComparer.OrdinalIgnoreCase);
+			languageNames.Remove("Disassembly");
+			languageNames.Remove("ENC");
+			languageNames.Remove("MDX");
+			languageNames.Remove("Memory");
+			languageNames.Remove("Printing");
+			languageNames.Remove("RDL Expression");
+			languageNames.Remove("Register");
+			languageNames.Remove("SQL RDL Expression");
+			languageNames.Remove("T-SQL7");
+			languageNames.Remove("T-SQL80");
+			languageNames.Remove("T-SQL90");
+			languageNames.Remove("XMLA");
 
-			foreach (string ld in ls)
+			foreach (string languageName in languageNames)
 			{
 				// Dictionary.Add throws if the same name appears twice, which could happen if this
 				// ran more than once.
-				languages.Add(ld, new QuickCodeLanguage(ld));
+				languages.Add(languageName, new QuickCodeLanguage(languageName));
 			}
 		}
 
